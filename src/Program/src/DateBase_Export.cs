@@ -1,0 +1,96 @@
+using System;
+using System.Collections.Generic;
+using System.Data.SqlClient;
+using System.Threading;
+
+using Oracle.DataAccess.Client;
+
+
+namespace Ora_To_MySQL_QUALENIA
+{
+    class DateBase_Export
+    {
+        DB_MSSQL MySQL_DB;
+        DB_Ora OraDB;
+
+        SettingXML GlobalSetting;
+
+        List<DB_MSSQL.FuelTankersData> Buff_Message;
+
+        bool Task_Read;
+        bool Task_Write;
+
+        public DateBase_Export()
+        {
+            GlobalSetting = new SettingXML();
+            Buff_Message = new List<DB_MSSQL.FuelTankersData>();
+            MySQL_DB = new DB_MSSQL(GlobalSetting.GetParams_Database_MySQL());
+            MySQL_DB.Connect_Open();
+            Console.WriteLine("Program is INIT");
+        }
+
+        
+        void test_data()
+        {
+            Buff_Message.Add(new DB_MSSQL.FuelTankersData(17, 10, (float)11, 12, 13, 14));
+            Buff_Message.Add(new DB_MSSQL.FuelTankersData(18, 10, (float)11, 12, 13, 14));
+            Buff_Message.Add(new DB_MSSQL.FuelTankersData(19, 10, (float)11, 12, 13, 14));
+            Buff_Message.Add(new DB_MSSQL.FuelTankersData(21, 10, (float)11, 12, 13, 14));
+            Buff_Message.Add(new DB_MSSQL.FuelTankersData(22, 10, (float)11, 12, 13, 14));
+            Buff_Message.Add(new DB_MSSQL.FuelTankersData(20, 10, (float)11, 12, 13, 14));
+        }
+        public void Start_Write()
+        {
+            Task_Read = true;
+            test_data();
+            new Thread(() => {
+                while (Task_Read)
+                {
+                        // Обработка старых информационных сообщений                        
+                    try
+                    {
+                        if(Buff_Message != null)
+                            lock (Buff_Message)
+                            {
+                                bool send = false;
+                                if (Buff_Message.Count > 3)
+                                {
+                                    foreach (DB_MSSQL.FuelTankersData tmp in Buff_Message)
+                                    {
+                                        send = MySQL_DB.SendMessage_to_FuelTankersData(tmp);
+                                        if (send)
+                                            Console.WriteLine("Message send successful");
+                                        else
+                                            Console.WriteLine("Message send not successful");
+                                    }
+                                }
+                            }
+                    }
+                    catch (Exception er) { Console.WriteLine(er.Message); }
+                        
+                Thread.Sleep(30000);
+                }
+                MySQL_DB.Connect_Close();
+
+            }).Start();
+
+        }
+
+        public void Start_Read()
+        {
+            OraDB.Connect_Open();
+            Task_Write = true;
+            new Thread(() => {
+                while (Task_Write)
+                {
+                    Thread.Sleep(100);
+                }
+                OraDB.Connect_Close();
+
+            }).Start();
+
+        }
+
+
+    }
+}
