@@ -12,10 +12,10 @@ namespace Ora_To_MySQL_QUALENIA
         private OracleDataReader _reader = null;
         private string connection_string;
 
-        public DB_Ora()
+        public DB_Ora(string ip_Server)
         {
             connection_string = string.Format("Data Source=(DESCRIPTION=(ADDRESS_LIST=(ADDRESS=(PROTOCOL=TCP)(HOST={0})(PORT={1})))(CONNECT_DATA=(SERVER=DEDICATED)(SID={2})));User Id={3};Password={4};",
-                "192.168.1.249",
+                ip_Server,
                 1521,
                 "sampledb",
                 "dispatcher",

@@ -25,6 +25,7 @@ namespace Ora_To_MySQL_QUALENIA
             GlobalSetting = new SettingXML();
             Buff_Message = new List<DB_MSSQL.FuelTankersData>();
             MySQL_DB = new DB_MSSQL(GlobalSetting.GetParams_Database_MySQL());
+            OraDB = new DB_Ora(GlobalSetting.GetStringValue("Ora_ip_Server"));
             MySQL_DB.Connect_Open();
             Console.WriteLine("Program is INIT");
         }

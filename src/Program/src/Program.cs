@@ -11,6 +11,7 @@ namespace Ora_To_MySQL_QUALENIA
             {
                 DateBase_Export pr = new DateBase_Export();
                 pr.Start_Write();
+                pr.Start_Read();
                 new Thread(() =>
                 {
                     while (true)
