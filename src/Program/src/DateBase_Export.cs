@@ -64,6 +64,7 @@ namespace Ora_To_MySQL_QUALENIA
                                         else
                                             Console.WriteLine("Message send not successful");
                                     }
+                                    Buff_Message.Clear();
                                 }
                             }
                     }
