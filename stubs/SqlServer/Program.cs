@@ -213,9 +213,14 @@ namespace SqlServer
                     w.Write((byte)0xD1);
                     for (int i = 0; i < reader.FieldCount; i++)
                     {
+                        if (reader.IsDBNull(i))
+                        {
+                            w.Write((ushort)0xFFFF);
+                            continue;
+                        }
                         byte[] text = Encoding.Unicode.GetBytes(Convert.ToString(reader.GetValue(i), CultureInfo.InvariantCulture));
-                        w.Write((ushort)(reader.IsDBNull(i) ? 0xFFFF : text.Length));
-                        w.Write(reader.IsDBNull(i) ? new byte[0] : text);
+                        w.Write((ushort)text.Length);
+                        w.Write(text);
                     }
                     rows++;
                 }
