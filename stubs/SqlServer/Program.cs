@@ -1,7 +1,7 @@
 // Stand-in for SQL Server, which can't run here: a small TDS front on 127.0.0.1:1433 that speaks only the part of
 // TDS that System.Data.SqlClient uses for DB_MSSQL's calls. It hands each statement on to MariaDB at 127.0.0.1:3306
-// as the user, with the password and database, that the client's login carries, and returns MariaDB's rows,
-// counts and errors.
+// as the user, with the password and database, that the client's login carries, in MariaDB's MSSQL mode (identifiers
+// in brackets), and returns MariaDB's rows, counts and errors. MySQL's backtick quoting is refused, as SQL Server does.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -129,10 +129,11 @@ namespace SqlServer
             {
                 mysql = new MySqlConnection(builder.ConnectionString);
                 mysql.Open();
+                new MySqlCommand("SET sql_mode = CONCAT(@@sql_mode, ',MSSQL')", mysql).ExecuteNonQuery();
             }
             catch (MySqlException error)
             {
-                Send(Error(w, error));
+                Send(Error(w, error.Number, error.Message));
                 return false;
             }
             w.Write(new byte[] { 0xE3, 8, 0, 7, 5 });
@@ -191,6 +192,11 @@ namespace SqlServer
         void Execute(string statement, List<MySqlParameter> parameters, bool rpc)
         {
             BinaryWriter w = new BinaryWriter(new MemoryStream());
+            if (statement.Contains('`'))
+            {
+                Send(Error(w, 102, "Incorrect syntax near '`'."));
+                return;
+            }
             try
             {
                 using MySqlCommand command = new MySqlCommand(statement, mysql);
@@ -236,21 +242,21 @@ namespace SqlServer
             catch (MySqlException error)
             {
                 w.BaseStream.SetLength(0);
-                Error(w, error);
+                Error(w, error.Number, error.Message);
             }
             Send(((MemoryStream)w.BaseStream).ToArray());
         }
 
-        static byte[] Error(BinaryWriter w, MySqlException error)
+        static byte[] Error(BinaryWriter w, int number, string message)
         {
             string server = "127.0.0.1";
             w.Write((byte)0xAA);
-            w.Write((ushort)(14 + 2 * error.Message.Length + 2 * server.Length));
-            w.Write(error.Number);
+            w.Write((ushort)(14 + 2 * message.Length + 2 * server.Length));
+            w.Write(number);
             w.Write((byte)1);
             w.Write((byte)16);
-            w.Write((ushort)error.Message.Length);
-            w.Write(Encoding.Unicode.GetBytes(error.Message));
+            w.Write((ushort)message.Length);
+            w.Write(Encoding.Unicode.GetBytes(message));
             BVarchar(w, server);
             BVarchar(w, "");
             w.Write(0);

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -83,6 +84,29 @@ namespace Ora_To_MySQL_QUALENIA
         }
 
         [Fact]
+        public void Start_Write_keeps_the_rows_a_failed_send_left_and_sends_each_row_once()
+        {
+            string select = "SELECT ID FROM fuel_tankesdata WHERE ID BETWEEN 17 AND 22 ORDER BY ID";
+            MariaDB("DELETE FROM fuel_tankesdata WHERE ID BETWEEN 17 AND 22");
+            MariaDB("ALTER TABLE fuel_tankesdata ADD CONSTRAINT not_18 CHECK (ID <> 18)");
+            try
+            {
+                new DateBase_Export().Start_Write();
+                for (int i = 0; i < 100 && MariaDB(select).Count < 1; i++)
+                    Thread.Sleep(100);
+                Thread.Sleep(1000);
+            }
+            finally
+            {
+                MariaDB("ALTER TABLE fuel_tankesdata DROP CONSTRAINT not_18");
+            }
+            Assert.Equal(new[] { "17" }, MariaDB(select));
+            for (int i = 0; i < 400 && !MariaDB(select).Contains("20"); i++)
+                Thread.Sleep(100);
+            Assert.Equal(new[] { "17", "18", "19", "20", "21", "22" }, MariaDB(select));
+        }
+
+        [Fact]
         public void Connect_Open_prints_the_ids_already_in_the_table()
         {
             MariaDB("DELETE FROM fuel_tankesdata WHERE ID = 31");
@@ -100,6 +124,19 @@ namespace Ora_To_MySQL_QUALENIA
             string output = Output(() => new DB_MSSQL(db).Connect_Open());
             Assert.Contains("MSSQL Connection not successful", output);
             Assert.Contains("Access denied for user 'asct_user'", output);
+        }
+
+        [Fact]
+        public void SendMessage_on_a_closed_connection_throws()
+        {
+            DB_MSSQL mssql = new DB_MSSQL(new SettingXML().GetParams_Database_MySQL());
+            mssql.Connect_Open();
+            mssql.Connect_Close();
+            Assert.Throws<InvalidExpressionException>(() => mssql.SendMessage_to_FuelTankersData(new DB_MSSQL.FuelTankersData(24, 7, 1, 2, 3, 4)));
+            DB_MySQL mysql = new DB_MySQL(new SettingXML().GetParams_Database_MySQL());
+            mysql.Connect_Open();
+            mysql.Connect_Close();
+            Assert.Throws<InvalidExpressionException>(() => mysql.SendMessage_to_FuelTankersData(new DB_MySQL.FuelTankersData(24, 7, 1, 2, 3, 4)));
         }
 
         [Fact]

@@ -111,7 +111,7 @@ namespace Ora_To_MySQL_QUALENIA
                     _reader = _cmd.ExecuteReader();
                     _reader.Close();
                 }
-                else new InvalidExpressionException("ConnectionState != Open");
+                else throw new InvalidExpressionException("ConnectionState != Open");
             }
             catch (System.Exception ex)
             {

@@ -11,8 +11,8 @@ namespace Ora_To_MySQL_QUALENIA
         #endregion PublicParams
         #region ConstParams
 
-        private const string DB_name = "`asct_tr_db`";
-        private const string table1_name = "`fuel_tankesdata`";
+        private const string DB_name = "[asct_tr_db]";
+        private const string table1_name = "[fuel_tankesdata]";
         #endregion ConstParams
         
         #region PrivateParams
@@ -92,7 +92,7 @@ namespace Ora_To_MySQL_QUALENIA
                 if (_Status_Connect == ConnectionState.Open)
                 {
                     _cmd.Parameters.Clear();
-                    _cmd.CommandText = "SELECT * FROM `asct_tr_db`.`fuel_tankesdata`"; 
+                    _cmd.CommandText = "SELECT * FROM [asct_tr_db].[fuel_tankesdata]"; 
                     _cmd.CommandType = CommandType.Text;
                     _reader = _cmd.ExecuteReader();
                     if (_reader.HasRows)
@@ -136,7 +136,7 @@ namespace Ora_To_MySQL_QUALENIA
                 }
                 else
                 {
-                    InvalidExpressionException exc = new InvalidExpressionException("ConnectionState != Open");
+                    throw new InvalidExpressionException("ConnectionState != Open");
                 }
             }
             catch (Exception error)

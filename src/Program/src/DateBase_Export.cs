@@ -56,15 +56,15 @@ namespace Ora_To_MySQL_QUALENIA
                                 bool send = false;
                                 if (Buff_Message.Count > 3)
                                 {
-                                    foreach (DB_MSSQL.FuelTankersData tmp in Buff_Message)
+                                    foreach (DB_MSSQL.FuelTankersData tmp in Buff_Message.ToArray())
                                     {
                                         send = MySQL_DB.SendMessage_to_FuelTankersData(tmp);
                                         if (send)
                                             Console.WriteLine("Message send successful");
                                         else
                                             Console.WriteLine("Message send not successful");
+                                        Buff_Message.Remove(tmp);
                                     }
-                                    Buff_Message.Clear();
                                 }
                             }
                     }
