@@ -10,7 +10,7 @@ namespace Ora_To_MySQL_QUALENIA
 {
     class DateBase_Export
     {
-        DB_MSSQL MySQL_DB;
+        DB_MSSQL MSSQL_DB;
         DB_Ora OraDB;
 
         SettingXML GlobalSetting;
@@ -24,9 +24,9 @@ namespace Ora_To_MySQL_QUALENIA
         {
             GlobalSetting = new SettingXML();
             Buff_Message = new List<DB_MSSQL.FuelTankersData>();
-            MySQL_DB = new DB_MSSQL(GlobalSetting.GetParams_Database_MySQL());
+            MSSQL_DB = new DB_MSSQL(GlobalSetting.GetParams_Database_MySQL());
             OraDB = new DB_Ora(GlobalSetting.GetStringValue("Ora_ip_Server"));
-            MySQL_DB.Connect_Open();
+            MSSQL_DB.Connect_Open();
             Console.WriteLine("Program is INIT");
         }
 
@@ -42,10 +42,10 @@ namespace Ora_To_MySQL_QUALENIA
         }
         public void Start_Write()
         {
-            Task_Read = true;
+            Task_Write = true;
             test_data();
             new Thread(() => {
-                while (Task_Read)
+                while (Task_Write)
                 {
                         // Обработка старых информационных сообщений                        
                     try
@@ -58,7 +58,7 @@ namespace Ora_To_MySQL_QUALENIA
                                 {
                                     foreach (DB_MSSQL.FuelTankersData tmp in Buff_Message.ToArray())
                                     {
-                                        send = MySQL_DB.SendMessage_to_FuelTankersData(tmp);
+                                        send = MSSQL_DB.SendMessage_to_FuelTankersData(tmp);
                                         if (send)
                                             Console.WriteLine("Message send successful");
                                         else
@@ -72,7 +72,7 @@ namespace Ora_To_MySQL_QUALENIA
                         
                 Thread.Sleep(30000);
                 }
-                MySQL_DB.Connect_Close();
+                MSSQL_DB.Connect_Close();
 
             }).Start();
 
@@ -81,9 +81,9 @@ namespace Ora_To_MySQL_QUALENIA
         public void Start_Read()
         {
             OraDB.Connect_Open();
-            Task_Write = true;
+            Task_Read = true;
             new Thread(() => {
-                while (Task_Write)
+                while (Task_Read)
                 {
                     Thread.Sleep(100);
                 }
