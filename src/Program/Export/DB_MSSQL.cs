@@ -95,9 +95,6 @@ namespace Ora_To_MySQL_QUALENIA
                     _cmd.CommandText = "SELECT * FROM [asct_tr_db].[fuel_tankesdata]"; 
                     _cmd.CommandType = CommandType.Text;
                     _reader = _cmd.ExecuteReader();
-                    if (_reader.HasRows)
-                    {
-                    }
                     while (_reader.Read())
                     {
                             Console.WriteLine(_reader.GetValue(0).ToString(), _reader.GetValue(1).ToString());

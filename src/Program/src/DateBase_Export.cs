@@ -33,12 +33,12 @@ namespace Ora_To_MySQL_QUALENIA
         
         void test_data()
         {
-            Buff_Message.Add(new DB_MSSQL.FuelTankersData(17, 10, (float)11, 12, 13, 14));
-            Buff_Message.Add(new DB_MSSQL.FuelTankersData(18, 10, (float)11, 12, 13, 14));
-            Buff_Message.Add(new DB_MSSQL.FuelTankersData(19, 10, (float)11, 12, 13, 14));
-            Buff_Message.Add(new DB_MSSQL.FuelTankersData(21, 10, (float)11, 12, 13, 14));
-            Buff_Message.Add(new DB_MSSQL.FuelTankersData(22, 10, (float)11, 12, 13, 14));
-            Buff_Message.Add(new DB_MSSQL.FuelTankersData(20, 10, (float)11, 12, 13, 14));
+            Buff_Message.Add(new DB_MSSQL.FuelTankersData(17, 10, 11, 12, 13, 14));
+            Buff_Message.Add(new DB_MSSQL.FuelTankersData(18, 10, 11, 12, 13, 14));
+            Buff_Message.Add(new DB_MSSQL.FuelTankersData(19, 10, 11, 12, 13, 14));
+            Buff_Message.Add(new DB_MSSQL.FuelTankersData(21, 10, 11, 12, 13, 14));
+            Buff_Message.Add(new DB_MSSQL.FuelTankersData(22, 10, 11, 12, 13, 14));
+            Buff_Message.Add(new DB_MSSQL.FuelTankersData(20, 10, 11, 12, 13, 14));
         }
         public void Start_Write()
         {
