@@ -92,7 +92,7 @@ namespace Ora_To_MySQL_QUALENIA
                 if (_Status_Connect == ConnectionState.Open)
                 {
                     _cmd.Parameters.Clear();
-                    _cmd.CommandText = "SELECT * FROM [asct_tr_db].[fuel_tankesdata]"; 
+                    _cmd.CommandText = "SELECT * FROM " + DB_name + "." + table1_name;
                     _cmd.CommandType = CommandType.Text;
                     _reader = _cmd.ExecuteReader();
                     while (_reader.Read())
